@@ -45,6 +45,12 @@ namespace PassageWind.Tests
             return string.Join("\n", texts);
         }
 
+        private static void Pin(string name, float x)
+        {
+            Minimap.instance.AddPin(new Vector3(x, 0f, x), Minimap.PinType.Icon0, name, true, false, 1L,
+                new Splatform.PlatformUserID(""));
+        }
+
         private static string Hud()
         {
             return MessageHud.instance.m_lastMessage;
@@ -97,17 +103,15 @@ namespace PassageWind.Tests
         public void ImportKey_ImportsOnlyPrefixedPinsLastPositionWins()
         {
             Host host = Start(null, null);
-            Minimap map = Minimap.instance;
-            Splatform.PlatformUserID author = new Splatform.PlatformUserID("");
             foreach (string name in new string[] { "PWHarbor", "pw Harbor", "PW " })
-                map.AddPin(Vector3.zero, Minimap.PinType.Icon0, name, true, false, 1L, author);
+                Pin(name, 0f);
 
             host.Press(KeyCode.LeftAlt, KeyCode.I);
             Assert.Equal("Passage Wind: no map pins starting with 'PW ' found.", Hud());
 
-            map.AddPin(new Vector3(1f, 0f, 1f), Minimap.PinType.Icon0, "PW Harbor", true, false, 1L, author);
-            map.AddPin(new Vector3(2f, 0f, 2f), Minimap.PinType.Icon0, "PW Cove", true, false, 1L, author);
-            map.AddPin(new Vector3(3f, 0f, 3f), Minimap.PinType.Icon0, "PW Harbor", true, false, 1L, author);
+            Pin("PW Harbor", 1f);
+            Pin("PW Cove", 2f);
+            Pin("PW Harbor", 3f);
             host.Press(KeyCode.LeftAlt, KeyCode.I);
 
             Assert.Equal("Passage Wind: imported 2 dock(s): Harbor, Cove.", Hud());
@@ -314,10 +318,9 @@ namespace PassageWind.Tests
             host.Press(KeyCode.LeftAlt, KeyCode.N);
             Assert.Equal((int)Minimap.PinType.Icon3, PinTools.ReadRoutePins()[0].Type);
 
-            Splatform.PlatformUserID author = new Splatform.PlatformUserID("");
-            Minimap.instance.AddPin(new Vector3(1f, 0f, 0f), Minimap.PinType.Icon0, "PW A", true, false, 1L, author);
-            Minimap.instance.AddPin(Vector3.zero, Minimap.PinType.Icon0, "pw a", true, false, 1L, author);
-            Minimap.instance.AddPin(new Vector3(2f, 0f, 0f), Minimap.PinType.Icon0, "PW A", true, false, 1L, author);
+            Pin("PW A", 1f);
+            Pin("pw a", 0f);
+            Pin("PW A", 2f);
 
             Assert.True(PinTools.RemovePinByName("PW A"));
             Assert.False(PinTools.RemovePinByName("PW Missing"));
