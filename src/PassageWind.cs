@@ -352,9 +352,7 @@ namespace PassageWind
         {
             if (Player.m_localPlayer == null) return;
 
-            // Both checks are needed: the first is a reference test against a possible stale
-            // value, and the implicit bool tests Unity liveness.
-            if (ActivePilot != null && ActivePilot)
+            if (ActivePilot != null)
             {
                 m_prompt = "Passage Wind: sailing to '" + ActivePilot.DestinationName
                          + "' | " + KeyLabel(DepartKey) + " stop";
