@@ -20,14 +20,6 @@ namespace PassageWind
         private bool m_kinematicApplied;
         private float m_waterY;
 
-        // Unity object check, so a destroyed pilot reads false.
-        public static implicit operator bool(PassageWindPilot pilot)
-        {
-            // Goes through UnityEngine.Object's null check, so a pilot destroyed but still
-            // referenced compares equal to null.
-            return pilot != null;
-        }
-
         public bool Setup(Ship ship, Vector3 target, string destinationName)
         {
             m_ship = ship;
