@@ -495,12 +495,12 @@ namespace PassageWind
         {
             List<PassageDock> docks = m_docks ?? new List<PassageDock>();
             float width = 400f;
-            float titleHeight = 28f, rowHeight = 26f, hint = 22f;
+            float titleHeight = 28f, rowHeight = 26f, hintHeight = 22f;
             int maxRows = 9;
             // The window grows with up to nine rows; more docks scroll. With zero docks the list
             // has no height and only the title and hint show.
             float listHeight = Mathf.Min(docks.Count, maxRows) * rowHeight;
-            float height = titleHeight + listHeight + hint + 18f;
+            float height = titleHeight + listHeight + hintHeight + 18f;
 
             Rect win = new Rect((Screen.width - width) * 0.5f, (Screen.height - height) * 0.5f,
                 width, height);
@@ -544,7 +544,7 @@ namespace PassageWind
 
             string hintText = "click a dock or press its number  |  " + KeyLabel(MenuKey)
                             + " closes  |  sit on a ship, " + KeyLabel(DepartKey) + " sails";
-            GUI.Label(new Rect(win.x + 12f, win.y + height - hint - 8f, width - 24f, hint), hintText, m_menuHintStyle);
+            GUI.Label(new Rect(win.x + 12f, win.y + height - hintHeight - 8f, width - 24f, hintHeight), hintText, m_menuHintStyle);
         }
     }
 
